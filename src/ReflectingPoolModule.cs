@@ -1,4 +1,5 @@
 using Celeste.Mod.ReflectingPool.Controllers;
+using Celeste.Mod.ReflectingPool.Entities;
 using Celeste.Mod.ReflectingPool.Utils;
 
 namespace Celeste.Mod.ReflectingPool;
@@ -35,9 +36,11 @@ public class ReflectingPoolModule : EverestModule {
         // attached.
         DashColorController.Load();
         CustomStartText.Load();
+        GroupedDashSwitch.Load();
     }
     public override void Unload() {
         DashColorController.Unload();
         CustomStartText.Unload();
+        GroupedDashSwitch.Unload();
     }
 }

@@ -5,7 +5,7 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
     /// While its flags are met, recolors dash particles and trails, preserving each particle's
     /// original alpha.
     /// </summary>
-    [Entities.CustomEntityAttribute("ReflectingPool/DashColorController")]
+    [global::Celeste.Mod.Entities.CustomEntity("ReflectingPool/DashColorController")]
     [Monocle.Tracked(false)]
     public class DashColorController : Monocle.Entity
     {

@@ -4,7 +4,7 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
     /// <summary>
     /// Hides dust particles by making their shared static colors transparent while the flag holds.
     /// </summary>
-    [Entities.CustomEntityAttribute("ReflectingPool/NoDustParticleController")]
+    [global::Celeste.Mod.Entities.CustomEntity("ReflectingPool/NoDustParticleController")]
     [Monocle.Tracked(false)]
     public class NoDustParticleController : Monocle.Entity
     {

@@ -9,15 +9,17 @@ namespace Celeste.Mod.ReflectingPool.Entities {
     [Tracked(true)]
     public class EchoBlocker : Entity {
         /// <summary>
-        /// Both factors are One, so drawn colour and alpha are added to what is already in the
-        /// target.
+        /// Both factors are One and both functions ReverseSubtract, so drawn colour and alpha are
+        /// taken away from what is already in the target; drawing white erases it.
         /// </summary>
         public static readonly BlendState EraseBlendState = new BlendState() {
             ColorWriteChannels = ColorWriteChannels.All,
             ColorSourceBlend = Blend.One,
             ColorDestinationBlend = Blend.One,
+            ColorBlendFunction = BlendFunction.ReverseSubtract,
             AlphaSourceBlend = Blend.One,
-            AlphaDestinationBlend = Blend.One
+            AlphaDestinationBlend = Blend.One,
+            AlphaBlendFunction = BlendFunction.ReverseSubtract
         };
 
         public EchoBlocker(EntityData data, Vector2 offset) : base(data.Position + offset) {

@@ -58,8 +58,7 @@ public partial class PlayerEchoExtended : Entity
     }
 
     /// <summary>
-    /// The mapped names do not match the enum names; "MadelineAsBadeline" gives MadelineSoul and
-    /// "Playback" gives MadelineAsBadeline. Unknown values fall back to MadelineNoBackpack.
+    /// Unknown values fall back to MadelineNoBackpack.
     /// </summary>
     private static PlayerSpriteMode ParseSpriteMode(string value)
     {
@@ -70,9 +69,9 @@ public partial class PlayerEchoExtended : Entity
             case "Badeline":
                 return PlayerSpriteMode.Badeline;
             case "MadelineAsBadeline":
-                return PlayerSpriteMode.MadelineSoul;
-            case "Playback":
                 return PlayerSpriteMode.MadelineAsBadeline;
+            case "Playback":
+                return PlayerSpriteMode.Playback;
             default:
                 return PlayerSpriteMode.MadelineNoBackpack;
         }
