@@ -62,7 +62,7 @@ public class AdvancedMusicParamTrigger : Trigger {
         }
     }
     /// <summary>
-    /// Unknown or misspelled names fall back to Linear; note the keys use "exp", not "expo".
+    /// Unknown or misspelled names fall back to Linear.
     /// </summary>
     private Ease.Easer GetEaserByName(string name) {
         return name.ToLower() switch {
@@ -84,9 +84,9 @@ public class AdvancedMusicParamTrigger : Trigger {
             "bouncein" => Ease.BounceIn,
             "bounceout" => Ease.BounceOut,
             "bounceinout" => Ease.BounceInOut,
-            "expin" => Ease.ExpoIn,
-            "expout" => Ease.ExpoOut,
-            "expinout" => Ease.ExpoInOut,
+            "expoin" => Ease.ExpoIn,
+            "expoout" => Ease.ExpoOut,
+            "expoinout" => Ease.ExpoInOut,
             _ => Ease.Linear,
         };
     }
