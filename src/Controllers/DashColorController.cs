@@ -87,6 +87,8 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
         }
         
         private void RestoreColors(Monocle.Scene scene) {
+            // No longer active, so a controller restoring after this one does not hand back to it.
+            isActive = false;
             bool otherControllerActive = false;
             
             // When another active controller remains, it inherits this one's snapshot, which holds
