@@ -42,6 +42,16 @@ internal sealed class Room : IDisposable {
 
     public bool Flag(string flag) => Level.Session.GetFlag(flag);
 
+    /// <summary>One frame drawn; what it drew.</summary>
+    public List<Drawn> Render() {
+        Recorder.Drawn.Clear();
+        Level.Render();
+        return Recorder.Drawn;
+    }
+
+    public static List<float> Music(string parameter) =>
+        Recorder.Heard.Where(h => h.What == "music" && h.Name == parameter).Select(h => h.Value).ToList();
+
     public void Dispose() {
         Level.End();
         Everest.UnloadModule(Module);
