@@ -49,12 +49,13 @@ public class Scene {
         foreach (Renderer renderer in Renderers.ToArray()) renderer.Update(this);
     }
 
-    /// <summary>Before-render hooks and renderers first, then visible entities back to front.</summary>
+    /// <summary>Before-render hooks and renderers first, then visible entities back to front on the screen.</summary>
     public virtual void Render() {
         foreach (Entity entity in Entities.ToArray()) {
             foreach (BeforeRenderHook hook in entity.Components.OfType<BeforeRenderHook>().ToArray()) hook.Callback();
         }
         foreach (Renderer renderer in Renderers.ToArray()) renderer.BeforeRender(this);
+        Engine.Graphics.GraphicsDevice.SetRenderTarget(null);
         Draw.SpriteBatch.Begin();
         foreach (Entity entity in Entities.Where(e => e.Visible).OrderByDescending(e => e.Depth).ToArray()) entity.Render();
         Draw.SpriteBatch.End();
