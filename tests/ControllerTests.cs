@@ -46,8 +46,8 @@ public class ControllerTests {
         Assert.Equal(DashA, Player.P_DashA.Color2);
 
         room = new();
-        room.Add<DashColorController>("DashColorController", 0, 0, 0, 0);
-        room.Add<DashColorController>("DashColorController", 0, 0, 0, 0);
+        room.Add<DashColorController>("DashColorController", 0, 0, 0, 0, new { dashAColor = "00FF00" });
+        room.Add<DashColorController>("DashColorController", 0, 0, 0, 0, new { dashAColor = "FF0000" });
         room.Step();
         room.Dispose();
         Assert.Equal(DashA, Player.P_DashA.Color2);

@@ -51,7 +51,7 @@ public class UtilTests {
     public void FlagHelperChecksExpressionsAndPicksFlagsToSet() {
         Session session = new();
         session.SetFlag("a");
-        Assert.True(session.FlagCheck("a && !b"));
+        Assert.Equal((true, false), (session.FlagCheck("a && !b"), session.FlagCheck("a && b")));
         Assert.Equal([new("x", true), new("y", false)], FlagHelper.GetFlagsToSet("x, !y", true));
         Dictionary<string, string> memory = new() { ["p||q"] = "q" };
         Assert.Equal([new("q", false), new("r", false)], FlagHelper.ResolveFlagGroup(" p ||q && r", false, memory));
