@@ -27,9 +27,9 @@ namespace Celeste.Mod {
     public enum LogLevel { Info }
 
     public static class Logger {
-        public static readonly Dictionary<string, LogLevel> Levels = new();
+        private static readonly Dictionary<string, LogLevel> levels = new();
 
-        public static void SetLogLevel(string tag, LogLevel level) => Levels[tag] = level;
+        public static void SetLogLevel(string tag, LogLevel level) => levels[tag] = level;
     }
 
     public static class Extensions {

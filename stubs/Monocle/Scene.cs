@@ -153,7 +153,6 @@ public class Component {
         Visible = visible;
     }
 
-    public Scene Scene => Entity?.Scene;
     public virtual void Added(Entity entity) => Entity = entity;
     public virtual void Removed(Entity entity) => Entity = null;
     public virtual void Update() { }
