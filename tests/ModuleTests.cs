@@ -3,7 +3,6 @@ using Celeste.Mod;
 using Celeste.Mod.ReflectingPool;
 using Celeste.Mod.ReflectingPool.Controllers;
 using Celeste.Mod.ReflectingPool.Entities;
-using MonoMod.Utils;
 using StandIn;
 
 namespace ReflectingPool.Tests;
@@ -11,11 +10,7 @@ namespace ReflectingPool.Tests;
 public class ModuleTests {
     [Fact]
     public void LoadInstallsEveryHookAndUnloadRemovesThem() {
-        AreaData.Areas.Clear();
-        AreaData.Areas.Add(new AreaData("Test/Map", 1));
-        string dialog = Path.GetTempFileName();
-        File.WriteAllText(dialog, "reflectingpool_starttext_Test_Map= Into the {#ff0000}Pool\n");
-        Dialog.Load(dialog);
+        Room.Chapter("Test/Map", 1, "reflectingpool_starttext_Test_Map= Into the {#ff0000}Pool\n");
 
         Room room = new(new Vector2(0f, 0f));
         Assert.IsType<ReflectingPoolModule>(room.Module);
@@ -25,13 +20,11 @@ public class ModuleTests {
         room.Step();
 
         (string Label, Color Trail, bool Pressed) Run() {
-            OuiChapterPanel panel = new() { Area = new AreaKey(0) };
-            panel.Reset();
+            string label = Room.PanelLabels().First();
             Recorder.Clear();
             room.Player.CreateTrail();
             new TheoCrystal(Vector2.Zero) { Speed = Vector2.UnitY }.OnCollideV(new CollisionData { Hit = button });
-            return (new DynData<OuiChapterPanel>(panel).Get<List<OuiChapterPanel.Option>>("modes")[0].Label,
-                Recorder.Drawn.Single(d => d.What == "trail").Color, room.Flag("pressed"));
+            return (label, Recorder.Drawn.Single(d => d.What == "trail").Color, room.Flag("pressed"));
         }
 
         Assert.Equal(("Into the Pool", new Color(0, 255, 0), true), Run());

@@ -2,6 +2,7 @@ using Celeste;
 using Celeste.Mod;
 using Celeste.Mod.ReflectingPool;
 using Monocle;
+using MonoMod.Utils;
 using StandIn;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,6 +48,22 @@ internal sealed class Room : IDisposable {
         Recorder.Drawn.Clear();
         Level.Render();
         return Recorder.Drawn;
+    }
+
+    /// <summary>Area 0 is the only chapter, with its dialog lines loaded.</summary>
+    public static void Chapter(string sid, int sides, string dialog) {
+        AreaData.Areas.Clear();
+        AreaData.Areas.Add(new AreaData(sid, sides));
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, dialog);
+        Dialog.Load(file);
+    }
+
+    /// <summary>The mode labels of area 0's chapter panel after a reset.</summary>
+    public static IEnumerable<string> PanelLabels() {
+        OuiChapterPanel panel = new() { Area = new AreaKey(0) };
+        panel.Reset();
+        return new DynData<OuiChapterPanel>(panel).Get<List<OuiChapterPanel.Option>>("modes").Select(o => o.Label);
     }
 
     public static List<float> Music(string parameter) =>

@@ -3,7 +3,6 @@ using Celeste.Mod;
 using Celeste.Mod.ReflectingPool.Utils;
 using Microsoft.Xna.Framework.Graphics;
 using Monocle;
-using MonoMod.Utils;
 using StandIn;
 
 namespace ReflectingPool.Tests;
@@ -11,15 +10,9 @@ namespace ReflectingPool.Tests;
 public class UtilTests {
     [Fact]
     public void StartTextLabelsEachModeThatHasADialogKey() {
-        AreaData.Areas.Clear();
-        AreaData.Areas.Add(new AreaData("Pool/1-Deep End", 3));
-        string dialog = Path.GetTempFileName();
-        File.WriteAllText(dialog, "# labels\nreflectingpool_starttext_Pool_1_Deep_End= Dive\nreflectingpool_starttext_Pool_1_Deep_End_C= {~}Drown{/~}\n");
-        Dialog.Load(dialog);
+        Room.Chapter("Pool/1-Deep End", 3, "# labels\nreflectingpool_starttext_Pool_1_Deep_End= Dive\nreflectingpool_starttext_Pool_1_Deep_End_C= {~}Drown{/~}\n");
         using Room room = new();
-        OuiChapterPanel panel = new() { Area = new AreaKey(0) };
-        panel.Reset();
-        Assert.Equal(["Dive", "B-Side", "Drown"], new DynData<OuiChapterPanel>(panel).Get<List<OuiChapterPanel.Option>>("modes").Select(o => o.Label));
+        Assert.Equal(["Dive", "B-Side", "Drown"], Room.PanelLabels());
     }
 
     [Fact]

@@ -49,7 +49,6 @@ public class Tween : Component {
 
     public Action<Tween> OnUpdate;
     public float Eased;
-    public float Percent;
     private readonly Ease.Easer easer;
     private readonly float duration;
     private float timeLeft;
@@ -64,8 +63,8 @@ public class Tween : Component {
 
     public override void Update() {
         timeLeft = Math.Max(0f, timeLeft - Engine.DeltaTime);
-        Percent = 1f - timeLeft / duration;
-        Eased = easer?.Invoke(Percent) ?? Percent;
+        float percent = 1f - timeLeft / duration;
+        Eased = easer?.Invoke(percent) ?? percent;
         OnUpdate?.Invoke(this);
         if (timeLeft <= 0f) RemoveSelf();
     }
