@@ -122,7 +122,7 @@ public class EntityTests {
 
         GroupedDashSwitch spawned = room.Add<GroupedDashSwitch>("GroupedDashSwitch", 0, 40, 16, 8, new { flag = "door" });
         room.Step();
-        Assert.Equal((false, new Vector2(0f, 46f)), (spawned.Collidable, spawned.Position));
+        Assert.Equal((false, new Vector2(0f, 48f)), (spawned.Collidable, spawned.Position));
     }
 
     [Fact]

@@ -193,7 +193,6 @@ public class GroupedDashSwitch : Solid
 		{
 			sprite.Play("pushed");
 			Position = pressedTarget;
-			Position -= pressDirection * 2f;
 			pressed = true;
 			Collidable = false;
 		}
