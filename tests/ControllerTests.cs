@@ -51,6 +51,20 @@ public class ControllerTests {
         room.Step();
         room.Dispose();
         Assert.Equal(DashA, Player.P_DashA.Color2);
+
+        room = new();
+        room.Level.Session.SetFlag("a");
+        room.Level.Session.SetFlag("b");
+        room.Add<DashColorController>("DashColorController", 0, 0, 0, 0, new { dashAColor = "FF0000", flags = "a" });
+        room.Add<DashColorController>("DashColorController", 0, 0, 0, 0, new { dashAColor = "0000FF", flags = "b" });
+        room.Step();
+        room.Level.Session.SetFlag("b", false);
+        room.Step();
+        Assert.Equal(new Color(255, 0, 0), Player.P_DashA.Color);
+        room.Level.Session.SetFlag("a", false);
+        room.Step();
+        room.Dispose();
+        Assert.Equal((DashA, Calc.HexToColor("44B7FF")), (Player.P_DashA.Color2, Player.P_DashA.Color));
     }
 
     [Fact]
@@ -78,5 +92,19 @@ public class ControllerTests {
         Assert.Equal(Color.Transparent, ParticleTypes.Dust.Color2);
         room.Dispose();
         Assert.Equal(Dust, ParticleTypes.Dust.Color2);
+
+        room = new();
+        room.Level.Session.SetFlag("x");
+        room.Level.Session.SetFlag("y");
+        room.Add<NoDustParticleController>("NoDustParticleController", 0, 0, 0, 0, new { flag = "x" });
+        room.Add<NoDustParticleController>("NoDustParticleController", 0, 0, 0, 0, new { flag = "y" });
+        room.Step();
+        room.Level.Session.SetFlag("x", false);
+        room.Step();
+        Assert.Equal(Color.Transparent, ParticleTypes.Dust.Color);
+        room.Level.Session.SetFlag("y", false);
+        room.Step();
+        room.Dispose();
+        Assert.Equal((Calc.HexToColor("DDDDDD"), Dust), (ParticleTypes.Dust.Color, ParticleTypes.Dust.Color2));
     }
 }

@@ -30,13 +30,25 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
             base.Added(scene);
 
             // Snapshot of the shared static particle colors, taken before applying so they can be
-            // restored.
+            // restored. While another controller has applied, its snapshot is taken instead, so every
+            // snapshot holds the colors from before any controller applied.
             prevDashA = global::Celeste.Player.P_DashA.Color;
             prevDashA2 = global::Celeste.Player.P_DashA.Color2;
             prevDashB = global::Celeste.Player.P_DashB.Color;
             prevDashB2 = global::Celeste.Player.P_DashB.Color2;
             prevDashBadB = global::Celeste.Player.P_DashBadB.Color;
             prevDashBadB2 = global::Celeste.Player.P_DashBadB.Color2;
+            foreach (DashColorController controller in scene.Tracker.GetEntities<DashColorController>()) {
+                if (controller != this && controller.isActive) {
+                    prevDashA = controller.prevDashA;
+                    prevDashA2 = controller.prevDashA2;
+                    prevDashB = controller.prevDashB;
+                    prevDashB2 = controller.prevDashB2;
+                    prevDashBadB = controller.prevDashBadB;
+                    prevDashBadB2 = controller.prevDashBadB2;
+                    break;
+                }
+            }
 
             if(scene is global::Celeste.Level level) {
                 isActive = global::Celeste.Mod.ReflectingPool.Utils.FlagHelper.FlagCheck(level, this.flags);
@@ -93,7 +105,7 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
             
             // When another active controller remains, it inherits this one's snapshot, which holds
             // the colors from before any controller applied, so the last one restores the
-            // originals.
+            // originals; its colors show, since it still holds.
             foreach (DashColorController controller in scene.Tracker.GetEntities<DashColorController>()) {
                 if (controller != this && controller.isActive) {
                     otherControllerActive = true;
@@ -103,6 +115,7 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
                     controller.prevDashB2 = this.prevDashB2;
                     controller.prevDashBadB = this.prevDashBadB;
                     controller.prevDashBadB2 = this.prevDashBadB2;
+                    controller.ApplyColors();
                     break;
                 }
             }

@@ -21,10 +21,17 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
 
         public override void Added(Monocle.Scene scene) {
             base.Added(scene);
-            // Snapshot taken on add; if another controller already made dust transparent, this
-            // snapshot holds transparent colors.
+            // Snapshot taken on add; if another controller already made dust transparent, its
+            // snapshot is taken instead, so it holds the colors from before any controller applied.
             prevColor = global::Celeste.ParticleTypes.Dust.Color;
             prevColor2 = global::Celeste.ParticleTypes.Dust.Color2;
+            foreach (NoDustParticleController controller in scene.Tracker.GetEntities<NoDustParticleController>()) {
+                if (controller != this && controller.isTransparent) {
+                    prevColor = controller.prevColor;
+                    prevColor2 = controller.prevColor2;
+                    break;
+                }
+            }
 
             if (scene is global::Celeste.Level level && global::Celeste.Mod.ReflectingPool.Utils.FlagHelper.FlagCheck(level, flag)) {
                 ApplyTransparency();
@@ -38,7 +45,9 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
                 if (active && !isTransparent) {
                     ApplyTransparency();
                 } else if (!active && isTransparent) {
-                    RestoreColors();
+                    // Dust stays hidden while another controller still wants it so.
+                    isTransparent = false;
+                    if (!level.Tracker.GetEntities<NoDustParticleController>().Exists(e => ((NoDustParticleController)e).isTransparent)) RestoreColors();
                 }
             }
         }
