@@ -94,6 +94,23 @@ public class ControllerTests {
         Assert.Equal(Dust, ParticleTypes.Dust.Color2);
 
         room = new();
+        room.Add<NoDustParticleController>("NoDustParticleController", 0, 0, 0, 0);
+        NoDustParticleController later = room.Add<NoDustParticleController>("NoDustParticleController", 0, 0, 0, 0);
+        room.Step();
+        later.RemoveSelf();
+        room.Step();
+        Assert.Equal(Color.Transparent, ParticleTypes.Dust.Color2);
+        room.Dispose();
+        Assert.Equal(Dust, ParticleTypes.Dust.Color2);
+
+        room = new();
+        room.Add<NoDustParticleController>("NoDustParticleController", 0, 0, 0, 0);
+        room.Add<NoDustParticleController>("NoDustParticleController", 0, 0, 0, 0);
+        room.Step();
+        room.Dispose();
+        Assert.Equal(Dust, ParticleTypes.Dust.Color2);
+
+        room = new();
         room.Level.Session.SetFlag("x");
         room.Level.Session.SetFlag("y");
         room.Add<NoDustParticleController>("NoDustParticleController", 0, 0, 0, 0, new { flag = "x" });
