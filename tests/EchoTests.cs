@@ -2,6 +2,7 @@ using Celeste;
 using Celeste.Mod.ReflectingPool.Entities;
 using Celeste.Mod.ReflectingPool.Entities.HelloLacune;
 using Microsoft.Xna.Framework.Graphics;
+using Monocle;
 using StandIn;
 
 namespace ReflectingPool.Tests;
@@ -54,6 +55,21 @@ public class EchoTests {
             room.Step(15);
             Assert.DoesNotContain(room.Render(), d => d.What == "player_echo_1");
         }
+    }
+
+    [Fact]
+    public void EchoReleasesItsTargetWhenRemovedAndAtSceneEnd() {
+        (Room room, PlayerEchoExtended echo) = Place(new { });
+        VirtualRenderTarget target = VirtualContent.Targets.Last(t => t.Name == "player_echo_1");
+        echo.RemoveSelf();
+        room.Step();
+        Assert.DoesNotContain(target, VirtualContent.Targets);
+        room.Dispose();
+
+        (room, _) = Place(new { });
+        target = VirtualContent.Targets.Last(t => t.Name == "player_echo_1");
+        room.Dispose();
+        Assert.DoesNotContain(target, VirtualContent.Targets);
     }
 
     [Theory]

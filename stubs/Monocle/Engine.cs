@@ -59,7 +59,7 @@ public class SpriteBatchStandIn {
 }
 
 /// <summary>A named render target of a size; it stands for a texture that no device holds.</summary>
-public class VirtualRenderTarget {
+public class VirtualRenderTarget : IDisposable {
     public readonly string Name;
     public readonly int Width;
     public readonly int Height;
@@ -75,8 +75,18 @@ public class VirtualRenderTarget {
     }
 
     public static implicit operator RenderTarget2D(VirtualRenderTarget target) => target.Target;
+
+    /// <summary>Unregisters it from VirtualContent.</summary>
+    public void Dispose() => VirtualContent.Targets.Remove(this);
 }
 
 public static class VirtualContent {
-    public static VirtualRenderTarget CreateRenderTarget(string name, int width, int height) => new(name, width, height);
+    /// <summary>The render targets made and not yet disposed.</summary>
+    public static readonly List<VirtualRenderTarget> Targets = new();
+
+    public static VirtualRenderTarget CreateRenderTarget(string name, int width, int height) {
+        VirtualRenderTarget target = new(name, width, height);
+        Targets.Add(target);
+        return target;
+    }
 }

@@ -30,7 +30,11 @@ public partial class PlayerEchoExtended : Entity
     private readonly PlayerSpriteMode spriteMode;
     private readonly Color hairColorFixed;
 
-    private RenderTarget2D echoTarget;
+    /// <summary>
+    /// Kept as the registered target, so it can be unregistered, and the texture that a device reset
+    /// rebuilds is the one drawn.
+    /// </summary>
+    private VirtualRenderTarget echoTarget;
     private Entity echo;
     private PlayerSprite echoSprite;
     private PlayerHair echoHair;
@@ -110,7 +114,7 @@ public partial class PlayerEchoExtended : Entity
         base.Added(scene);
         // The target is sized to the placed width and height, so anything drawn outside it is
         // clipped.
-        echoTarget = (RenderTarget2D)VirtualContent.CreateRenderTarget($"player_echo_{entityID}", w, h);
+        echoTarget = VirtualContent.CreateRenderTarget($"player_echo_{entityID}", w, h);
         echoSprite = new PlayerSprite(spriteMode);
         echoHair = new PlayerHair(echoSprite);
         // The echo entity is never added to the scene, so its update is driven by hand from
@@ -132,6 +136,16 @@ public partial class PlayerEchoExtended : Entity
     public override void Removed(Scene scene)
     {
         base.Removed(scene);
+        echoTarget?.Dispose();
+        echoTarget = null;
+    }
+
+    /// <summary>
+    /// Removed is not called when the level ends, so the render target is disposed here too.
+    /// </summary>
+    public override void SceneEnd(Scene scene)
+    {
+        base.SceneEnd(scene);
         echoTarget?.Dispose();
         echoTarget = null;
     }
