@@ -152,16 +152,16 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
                 
                 Color customColor = wasDashB ? ctrl.customDashB : ctrl.customDashA;
                 
-                Color P_hair = self.Hair.Color;
-                Color P_sprite = self.Sprite.Color;
+                Color savedHairColor = self.Hair.Color;
+                Color savedSpriteColor = self.Sprite.Color;
                 self.Hair.Color = customColor;
                 self.Sprite.Color = customColor;
                 
-                Color P_nhc = global::Celeste.Player.NormalHairColor;
-                Color P_uhc = global::Celeste.Player.UsedHairColor;
-                Color P_nbh = global::Celeste.Player.NormalBadelineHairColor;
-                Color P_ubh = global::Celeste.Player.UsedBadelineHairColor;
-                Color P_ttd = global::Celeste.Player.TwoDashesHairColor;
+                Color savedNormalHairColor = global::Celeste.Player.NormalHairColor;
+                Color savedUsedHairColor = global::Celeste.Player.UsedHairColor;
+                Color savedNormalBadelineHairColor = global::Celeste.Player.NormalBadelineHairColor;
+                Color savedUsedBadelineHairColor = global::Celeste.Player.UsedBadelineHairColor;
+                Color savedTwoDashesHairColor = global::Celeste.Player.TwoDashesHairColor;
 
                 global::Celeste.Player.NormalHairColor = customColor;
                 global::Celeste.Player.UsedHairColor = customColor;
@@ -171,14 +171,14 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
                 
                 orig(self);
                 
-                self.Hair.Color = P_hair;
-                self.Sprite.Color = P_sprite;
+                self.Hair.Color = savedHairColor;
+                self.Sprite.Color = savedSpriteColor;
                 
-                global::Celeste.Player.NormalHairColor = P_nhc;
-                global::Celeste.Player.UsedHairColor = P_uhc;
-                global::Celeste.Player.NormalBadelineHairColor = P_nbh;
-                global::Celeste.Player.UsedBadelineHairColor = P_ubh;
-                global::Celeste.Player.TwoDashesHairColor = P_ttd;
+                global::Celeste.Player.NormalHairColor = savedNormalHairColor;
+                global::Celeste.Player.UsedHairColor = savedUsedHairColor;
+                global::Celeste.Player.NormalBadelineHairColor = savedNormalBadelineHairColor;
+                global::Celeste.Player.UsedBadelineHairColor = savedUsedBadelineHairColor;
+                global::Celeste.Player.TwoDashesHairColor = savedTwoDashesHairColor;
             } else {
                 orig(self);
             }
