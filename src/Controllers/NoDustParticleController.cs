@@ -66,18 +66,18 @@ namespace Celeste.Mod.ReflectingPool.Controllers {
 
         public override void Removed(Monocle.Scene scene) {
             if (isTransparent) {
-                bool restored = false;
+                bool handedOff = false;
                 // Hands the original colors to another still-transparent controller instead of
                 // restoring them while it still wants dust hidden.
                 foreach (NoDustParticleController controller in scene.Tracker.GetEntities<NoDustParticleController>()) {
                     if (controller != this && controller.isTransparent) {
-                        restored = true;
+                        handedOff = true;
                         controller.prevColor = this.prevColor;
                         controller.prevColor2 = this.prevColor2;
                         break;
                     }
                 }
-                if (!restored) RestoreColors();
+                if (!handedOff) RestoreColors();
             }
             base.Removed(scene);
         }
