@@ -58,8 +58,7 @@ namespace Celeste.Mod.ReflectingPool.Entities {
             if (!string.IsNullOrEmpty(customTexturePath)) {
                 spriteSheet = GFX.Game[customTexturePath];
             } else {
-                int num = data.Int("index", 0);
-                spriteSheet = GFX.Game.GetAtlasSubtexturesAt("scenery/cliffside/flag", num);
+                spriteSheet = GFX.Game.GetAtlasSubtexturesAt("scenery/cliffside/flag", data.Int("index", 0));
             }
 
             if (orientation == Orientation.Horizontal) {
@@ -90,7 +89,7 @@ namespace Celeste.Mod.ReflectingPool.Entities {
             random = Calc.NextFloat(Calc.Random);
             base.Depth = 8999;
             // TransitionUpdate keeps the flag moving during room transitions.
-            base.Tag = (int)Tags.TransitionUpdate;
+            base.Tag = Tags.TransitionUpdate;
         }
 
         public override void Added(Scene scene)

@@ -50,7 +50,7 @@ public class GroupedDashSwitch : Solid
 		: base(data.Position + offset, data.Width, data.Height, safe: true)
 	{
 		// TransitionUpdate keeps the press tween running while the camera moves between rooms.
-		base.Tag = (int)Tags.TransitionUpdate;
+		base.Tag = Tags.TransitionUpdate;
 		side = data.Enum("side", Sides.Up);
 		spriteName = data.Attr("sprite", "default");
 
@@ -84,7 +84,7 @@ public class GroupedDashSwitch : Solid
 			SpeedMax = 110f,
 			DirectionRange = (float)Math.PI / 9f
 		};
-		Add((Component)(sprite = GFX.SpriteBank.Create("dashSwitch_" + spriteName)));
+		Add(sprite = GFX.SpriteBank.Create("dashSwitch_" + spriteName));
 		sprite.Play("idle");
 		// The collider is 16 wide along the face and 8 deep, so a vertical switch is 16x8 and a
 		// sideways one 8x16.
@@ -159,19 +159,19 @@ public class GroupedDashSwitch : Solid
 	{
 		// The hit direction comes from the object's speed sign, so it matches pressDirection only
 		// when the object moves into the face; zero speed gives a zero vector and never presses.
-		if (data.Hit is GroupedDashSwitch) (data.Hit as GroupedDashSwitch).OnDashCollide(null, Vector2.UnitX * Math.Sign(self.Speed.X));
+		if (data.Hit is GroupedDashSwitch dashSwitch) dashSwitch.OnDashCollide(null, Vector2.UnitX * Math.Sign(self.Speed.X));
 		orig(self, data);
 	}
 
 	private static void onSeekerSlammedIntoWall(On.Celeste.Seeker.orig_SlammedIntoWall orig, Seeker self, CollisionData data)
 	{
-		if (data.Hit is GroupedDashSwitch) (data.Hit as GroupedDashSwitch).OnDashCollide(null, Vector2.UnitX * Math.Sign(self.Speed.X));
+		if (data.Hit is GroupedDashSwitch dashSwitch) dashSwitch.OnDashCollide(null, Vector2.UnitX * Math.Sign(self.Speed.X));
 		orig(self, data);
 	}
 
 	private static void onTheoCrystalCollideH(On.Celeste.TheoCrystal.orig_OnCollideH orig, TheoCrystal self, CollisionData data)
 	{
-		if (data.Hit is GroupedDashSwitch) (data.Hit as GroupedDashSwitch).OnDashCollide(null, Vector2.UnitX * Math.Sign(self.Speed.X));
+		if (data.Hit is GroupedDashSwitch dashSwitch) dashSwitch.OnDashCollide(null, Vector2.UnitX * Math.Sign(self.Speed.X));
 		orig(self, data);
 	}
 	
@@ -179,7 +179,7 @@ public class GroupedDashSwitch : Solid
 	{
 		// Only vertical hits from the crystal are hooked, so Up and Down switches react to it but
 		// not to gliders or seekers.
-		if (data.Hit is GroupedDashSwitch) (data.Hit as GroupedDashSwitch).OnDashCollide(null, Vector2.UnitY * Math.Sign(self.Speed.Y));
+		if (data.Hit is GroupedDashSwitch dashSwitch) dashSwitch.OnDashCollide(null, Vector2.UnitY * Math.Sign(self.Speed.Y));
 		orig(self, data);
 	}
 
