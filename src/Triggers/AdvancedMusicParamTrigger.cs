@@ -53,11 +53,11 @@ public class AdvancedMusicParamTrigger : Trigger {
     private void ApplyValues(float lerpAmount) {
         for (int i = 0; i < parameters.Length; i++) {
             if (string.IsNullOrEmpty(parameters[i])) continue;
-            float e = GetMappedValue(enterValues, i);
-            float ex = GetMappedValue(exitValues, i);
+            float enterValue = GetMappedValue(enterValues, i);
+            float exitValue = GetMappedValue(exitValues, i);
 
             // A lerp of 0 gives the exit value and 1 the enter value.
-            float calculatedValue = MathHelper.Lerp(ex, e, lerpAmount);
+            float calculatedValue = MathHelper.Lerp(exitValue, enterValue, lerpAmount);
             Audio.SetMusicParam(parameters[i], calculatedValue);
         }
     }
@@ -130,8 +130,8 @@ public class AdvancedMusicParamTrigger : Trigger {
     }
 
     private IEnumerator EaseRoutine(bool entering) {
-        // Non-short-circuit "&" has the same result here; the delay applies only when entering.
-        if (Delay > 0f & entering)
+        // The delay applies only when entering.
+        if (Delay > 0f && entering)
             yield return Delay;
 
         // The floor of 0.01 stops a zero or negative duration from dividing by zero.
