@@ -108,8 +108,9 @@ namespace Celeste.Mod.ReflectingPool.Triggers.MyEyesSeeYouThroughYourReflection
 
         public override void Render()
         {
-            // At openness 0, g is 0 and both edges sit at row 540, so the lids cover the screen.
-            float g = Ease.CubeInOut(Calc.Clamp(eyeOpenness, 0f, 1f));
+            // At openness 0, easedOpenness is 0 and both edges sit at row 540, so the lids cover the
+            // screen.
+            float easedOpenness = Ease.CubeInOut(Calc.Clamp(eyeOpenness, 0f, 1f));
 
             // The strip extends 100 px past each side so edges never show; 500 slices of 4.24 px
             // each are widened by 1 px to hide seams.
@@ -131,8 +132,8 @@ namespace Celeste.Mod.ReflectingPool.Triggers.MyEyesSeeYouThroughYourReflection
                 float sinOffset = (t >= 0f && t <= 1f) ? (float)System.Math.Sin(t * System.Math.PI) : 0f;
 
                 // At full openness edges move 1200 px from center at mid-screen, well off screen.
-                float topEdge = 540f - 600f * sinOffset * g - 600f * g * g;
-                float bottomEdge = 540f + 600f * sinOffset * g + 600f * g * g;
+                float topEdge = 540f - 600f * sinOffset * easedOpenness - 600f * easedOpenness * easedOpenness;
+                float bottomEdge = 540f + 600f * sinOffset * easedOpenness + 600f * easedOpenness * easedOpenness;
 
                 if (topEdge > 540f) topEdge = 540f;
                 if (bottomEdge < 540f) bottomEdge = 540f;
