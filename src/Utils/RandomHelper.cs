@@ -8,9 +8,9 @@ public static class RandomHelper {
 
     public static Vector2 RandomDir(float minLength, float maxLength) {
         // The length is drawn uniformly between the two bounds.
-        float actualMaxLength = Calc.Range(Calc.Random, minLength, maxLength);
+        float length = Calc.Range(Calc.Random, minLength, maxLength);
         float angle = Calc.NextAngle(Calc.Random);
-        return Calc.AngleToVector(angle, actualMaxLength);
+        return Calc.AngleToVector(angle, length);
     }
 
     public static T Choose<T>(IList<T> list) {
