@@ -69,7 +69,7 @@ namespace Celeste.Mod.ReflectingPool.Wipes {
             // is complete without gaps between cells.
             if ((WipeIn && Percent <= 0.01f) || (!WipeIn && Percent >= 0.99f)) {
                 // One pixel larger on each side to hide edge seams.
-                Draw.Rect(-1, -1, 1920 + 2, 1080 + 2, Color.White);
+                Draw.Rect(-1, -1, Engine.Width + 2, Engine.Height + 2, Color.White);
             } else if (hasDrawn) {
                 Draw.SpriteBatch.Draw(Celeste.WipeTarget, new Vector2(-1, -1), Color.White);
             }
