@@ -153,15 +153,15 @@ namespace Celeste.Mod.ReflectingPool.Entities {
             } else {
                 // --- 縦型の共通ロジック ---
                 // i=0 がポールに近い支点側、i=最大値 が先端
-                float cIndex = (orientation == Orientation.VerticalTop) ? i : (segments.Length - 1 - i);
+                float indexFromPole = (orientation == Orientation.VerticalTop) ? i : (segments.Length - 1 - i);
                 
                 // 位置計算用インデックス（Topは正、Bottomはポール側を原点とする）
                 float idealIndex = (orientation == Orientation.VerticalTop) ? i : (i - (segments.Length - 1));
 
                 // ① 画面の左右方向の揺れ（Pos X）：横型と全く同じ計算式
-                float idealX = cIndex * WindSign * (0.2f + wind * 0.8f * (0.8f + random * 0.2f)) * (0.9f + Sin(sine) * 0.1f) * distanceMultiplier;
+                float idealX = indexFromPole * WindSign * (0.2f + wind * 0.8f * (0.8f + random * 0.2f)) * (0.9f + Sin(sine) * 0.1f) * distanceMultiplier;
                 float targetX = Calc.LerpClamp(
-                    Sin(sine * 0.5f - cIndex * 0.1f) * ((float)cIndex / segments.Length) * cIndex * 0.2f,
+                    Sin(sine * 0.5f - indexFromPole * 0.1f) * ((float)indexFromPole / segments.Length) * indexFromPole * 0.2f,
                     idealX,
                     (float)Math.Ceiling(wind)
                 );
@@ -170,7 +170,7 @@ namespace Celeste.Mod.ReflectingPool.Entities {
                 // Top : (0,0) → (0,-pull) に伸びる
                 // Bottom: (0, (h-1)) → (0, (h-1)-pull) に伸びる
                 // どちらも「支点側を固定し、先端側をpull分相対的に動かす」式になる
-                float pull = ((float)cIndex / segments.Length) * wind * 4.0f;
+                float pull = ((float)indexFromPole / segments.Length) * wind * 4.0f;
                 float targetY = idealIndex + (orientation == Orientation.VerticalTop ? -pull : pull);
 
                 // ③ セグメントへの適用
@@ -197,8 +197,8 @@ namespace Celeste.Mod.ReflectingPool.Entities {
                     segment.Texture.Draw(Position + segment.Offset + Vector2.UnitY * offsetY, Vector2.Zero, tintColor);
                 } else {
                     // 縦型の場合も、先端に向かうほど大きく横に揺れる計算
-                    float cIndex = (orientation == Orientation.VerticalTop) ? i : (segments.Length - 1 - i);
-                    float offsetX = ((float)cIndex / segments.Length) * Sin(-cIndex * 0.1f + sine) * 2f;
+                    float indexFromPole = (orientation == Orientation.VerticalTop) ? i : (segments.Length - 1 - i);
+                    float offsetX = ((float)indexFromPole / segments.Length) * Sin(-indexFromPole * 0.1f + sine) * 2f;
                     segment.Texture.Draw(Position + segment.Offset + Vector2.UnitX * offsetX, Vector2.Zero, tintColor);
                 }
             }
